@@ -34,6 +34,11 @@ namespace flashaccel
         /// </summary>
         private Object obj = new Object();
 
+        /// <summary>
+        /// The one log of a service process, made by GetUniqueInstance and written by WriteLog.
+        /// </summary>
+        private static LogUtility uniqueInstance = null;
+
         public LogUtility(string sFileName)
         {
 
@@ -128,6 +133,20 @@ namespace flashaccel
             Writer.Write(msgToWrite, 0, msgToWrite.Length);
         }
  
+        public static LogUtility GetUniqueInstance(string sFileName)
+        {
+            if (uniqueInstance == null)
+            {
+                uniqueInstance = new LogUtility(sFileName);
+            }
+            return uniqueInstance;
+        }
+
+        public static void WriteLog(string sMessage)
+        {
+            uniqueInstance.WriteLine(sMessage);
+        }
+
         public string FileName
         {
             get { return fileName; }

@@ -28,6 +28,11 @@ namespace flashaccel {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         CM_WRITETHRU,
+
+        /// <summary>
+        /// The service's name for the unset value 0: leave the cache mode unchanged. Not a wire member.
+        /// </summary>
+        NONE = CM_UNKNOWN,
     }
 
     /// <summary>
@@ -60,6 +65,33 @@ namespace flashaccel {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         SEV_DEBUG,
+
+        /// <summary>
+        /// The service's name for the unset value 0: leave the level unchanged. Not a wire member.
+        /// </summary>
+        NONE = SEV_UNKNOWN,
+    }
+
+    /// <summary>
+    /// Admin states (also used for performance metrics and checksums), by the same rule as the other
+    /// enums: value 0 is unset, and new members go at the end only.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="AdminState", Namespace="http://www.GaldaLor.com/HgService/AdminState/v_1.0")]
+    public enum AdminStateEnum {
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        AS_UNKNOWN,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        AS_DISABLED,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        AS_ENABLED,
+
+        /// <summary>
+        /// The service's name for the unset value 0: leave the state unchanged. Not a wire member.
+        /// </summary>
+        NONE = AS_UNKNOWN,
     }
 
     /// <summary>
@@ -182,5 +214,437 @@ namespace flashaccel {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         OP_FAILED,
+    }
+
+    /// <summary>
+    /// The fault every operation ends in on an error: the message and the code HgHandleException chose.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgFaultException", Namespace="http://www.GaldaLor.com/HgService/HgFaultException/v_1.0")]
+    public partial class HgFaultException {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string ErrorMsg;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.HgFaultCode ErrorCode;
+    }
+
+    /// <summary>
+    /// One device to change, by NaaId; a member left at 0 (NONE) keeps its setting.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgDeviceStateInfo", Namespace="http://www.GaldaLor.com/HgService/HgDeviceStateInfo/v_1.0")]
+    public partial class HgDeviceStateInfo {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string NaaId;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum PerfState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum CacheState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.CacheModeEnum CacheMode;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgSetDeviceStateRequest", Namespace="http://www.GaldaLor.com/HgService/HgSetDeviceStateRequest/v_1.0")]
+    public partial class HgSetDeviceStateRequest {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.Generic.List<flashaccel.HgDeviceStateInfo> DeviceStateRequest;
+    }
+
+    /// <summary>
+    /// A member left at 0 (NONE) keeps its setting.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgSetCacheStateRequest", Namespace="http://www.GaldaLor.com/HgService/HgSetCacheStateRequest/v_1.0")]
+    public partial class HgSetCacheStateRequest {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum PerfState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum CacheState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.CacheModeEnum CacheMode;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgSetCacheIdentifierRequest", Namespace="http://www.GaldaLor.com/HgService/HgSetCacheIdentifierRequest/v_1.0")]
+    public partial class HgSetCacheIdentifierRequest {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string CacheIdentifier;
+    }
+
+    /// <summary>
+    /// No NaaIds means every device.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgResetDeviceCacheRequest", Namespace="http://www.GaldaLor.com/HgService/HgResetDeviceCacheRequest/v_1.0")]
+    public partial class HgResetDeviceCacheRequest {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.Generic.List<string> NaaIds;
+    }
+
+    /// <summary>
+    /// No NaaIds means every device.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgClearPerfMetricsRequest", Namespace="http://www.GaldaLor.com/HgService/HgClearPerfMetricsRequest/v_1.0")]
+    public partial class HgClearPerfMetricsRequest {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.Generic.List<string> NaaIds;
+    }
+
+    /// <summary>
+    /// No NaaIds means every device.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgGetCacheInfoRequest", Namespace="http://www.GaldaLor.com/HgService/HgGetCacheInfoRequest/v_1.0")]
+    public partial class HgGetCacheInfoRequest {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.Generic.List<string> NaaIds;
+    }
+
+    /// <summary>
+    /// The Format-FACache parameters; a 0 keeps the current value.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgStartCacheFormatRequest", Namespace="http://www.GaldaLor.com/HgService/HgStartCacheFormatRequest/v_1.0")]
+    public partial class HgStartCacheFormatRequest {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ReplacementPolicy;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint BlockSize;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint BlocksPerChunk;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint SizeLimitGb;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgGetCacheFormatProgressResult", Namespace="http://www.GaldaLor.com/HgService/HgGetCacheFormatProgressResult/v_1.0")]
+    public partial class HgGetCacheFormatProgressResult {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.OperationalStateEnum CacheOperationalState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string CacheOperStateMessage;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong CacheChunks;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong CacheFormattedChunks;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgGetCacheInfoResult", Namespace="http://www.GaldaLor.com/HgService/HgGetCacheInfoResult/v_1.0")]
+    public partial class HgGetCacheInfoResult {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.GlobalCacheInfo GlobalCacheInfo;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Collections.Generic.List<flashaccel.DiskCacheInfo> DiskCacheInfoList;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="GlobalCacheInfo", Namespace="http://www.GaldaLor.com/HgService/GlobalCacheInfo/v_1.0")]
+    public partial class GlobalCacheInfo {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string BuildVersion;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Identifier;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum AdminState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.OperationalStateEnum OperationalState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string OpStateMsg;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.CacheModeEnum CacheMode;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum PerfState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong Sectors;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint SectorSize;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.FormatInfo FormatInfo;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.CacheMetrics Metrics;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="FormatInfo", Namespace="http://www.GaldaLor.com/HgService/FormatInfo/v_1.0")]
+    public partial class FormatInfo {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ReplacementPolicy;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint BlockSize;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint BlocksPerChunk;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong Chunks;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong FormattedChunks;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong UsableBlocks;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint MaxDevices;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="CacheMetrics", Namespace="http://www.GaldaLor.com/HgService/CacheMetrics/v_1.0")]
+    public partial class CacheMetrics {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint HitLatencyAvg;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint HitLatencyMin;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint HitLatencyMax;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ChunkReadCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ChunkOverwriteCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ChunkSkipCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint FullFlushLatencyAvg;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint FullFlushLatencyMin;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint FullFlushLatencyMax;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong FullFlushCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint PartialFlushLatencyAvg;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint PartialFlushLatencyMin;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint PartialFlushLatencyMax;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong PartialFlushCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong FailedCacheReadOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong FailedFullFlushes;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong FailedPartialFlushes;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="DiskCacheInfo", Namespace="http://www.GaldaLor.com/HgService/DiskCacheInfo/v_1.0")]
+    public partial class DiskCacheInfo {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string DiskID;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string NaaId;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string DriveLetters;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum AdminState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.OperationalStateEnum OperationalState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string OpStateMsg;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.CacheModeEnum CacheMode;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum PerfState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.DeviceMetrics Metrics;
+    }
+
+    /// <summary>
+    /// Hits and Misses count blocks; HitOps and MissOps count operations.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="DeviceMetrics", Namespace="http://www.GaldaLor.com/HgService/DeviceMetrics/v_1.0")]
+    public partial class DeviceMetrics {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ReadOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong SkippedReadOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong UnalignedReadOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong OutOfBoundReadOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint ReadLatencyPerOp;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ReadBlocks;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint ReadLatencyPerBlock;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ReadBytes;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint ReadSmallCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint ReadMediumCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint ReadLargeCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint ReadXLargeCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong WriteOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong SkippedWriteOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong UnalignedWriteOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong OutOfBoundWriteOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint WriteLatencyPerOp;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong WriteBlocks;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint WriteLatencyPerBlock;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong WriteBytes;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint WriteSmallCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint WriteMediumCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint WriteLargeCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint WriteXLargeCount;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong Hits;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong HitOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong Misses;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong MissOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong DiskReadsReplaced;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong Insertions;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong Invalidates;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint AvgHitLatency;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public uint AvgMissLatency;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong Population;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong ChecksumFailures;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong FailedReadOps;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public ulong FailedWriteOps;
+    }
+
+    /// <summary>
+    /// A member left at 0 (NONE), or a null interval, keeps its setting.
+    /// </summary>
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgCacheOptions", Namespace="http://www.GaldaLor.com/HgService/HgCacheOptions/v_1.0")]
+    public partial class HgCacheOptions {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum DefaultDeviceState;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.CacheModeEnum DefaultDeviceCacheMode;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.EventLogLevelEnum EventLogLevel;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.Nullable<uint> MetricsResetInterval;
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.AdminStateEnum ChecksumEnabled;
+    }
+
+    [System.Runtime.Serialization.DataContractAttribute(Name="HgGetCacheOptionsResult", Namespace="http://www.GaldaLor.com/HgService/HgGetCacheOptionsResult/v_1.0")]
+    public partial class HgGetCacheOptionsResult {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public flashaccel.HgCacheOptions CacheOptions;
     }
 }

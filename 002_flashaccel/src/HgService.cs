@@ -57,7 +57,7 @@ namespace flashaccel
                     // NONE means leave this setting unchanged, so the parameter is left out. Any
                     // other value is used as an index into HgConstants.AdminStates, which means
                     // the enum order and the array order must match.
-                    if (di.PerfState != HgStateEnum.NONE)
+                    if (di.PerfState != AdminStateEnum.NONE)
                     {
                         aParams.Add(
                             new KeyValuePair<string, Object>(
@@ -71,7 +71,7 @@ namespace flashaccel
                                 "CacheMode",
                                 HgConstants.CacheModes[(int)di.CacheMode]));
                     }
-                    if (di.CacheState != HgStateEnum.NONE)
+                    if (di.CacheState != AdminStateEnum.NONE)
                     {
                         aParams.Add(
                             new KeyValuePair<string, Object>(
@@ -116,7 +116,7 @@ namespace flashaccel
                 }
 
                 // If all three values are NONE, Set-FACache is still called, with only Force.
-                if (request.PerfState != HgStateEnum.NONE)
+                if (request.PerfState != AdminStateEnum.NONE)
                 {
                     aParams.Add(
                         new KeyValuePair<string, Object>(
@@ -130,7 +130,7 @@ namespace flashaccel
                             "CacheMode",
                             HgConstants.CacheModes[(int)request.CacheMode]));
                 }
-                if (request.CacheState != HgStateEnum.NONE)
+                if (request.CacheState != AdminStateEnum.NONE)
                 {
                     aParams.Add(
                         new KeyValuePair<string, Object>(
@@ -247,7 +247,7 @@ namespace flashaccel
 
                 // CacheOptions is not null-checked. If it is missing, the NullReferenceException
                 // that follows is reported as FAULT_UNKNOWN, not as a parameter fault.
-                if (request.CacheOptions.DefaultDeviceState != HgStateEnum.NONE)
+                if (request.CacheOptions.DefaultDeviceState != AdminStateEnum.NONE)
                 {
                     aParams.Add(
                         new KeyValuePair<string, Object>(
@@ -277,7 +277,7 @@ namespace flashaccel
                             "MetricsResetInterval",
                             ((uint)request.CacheOptions.MetricsResetInterval).ToString()));
                 }
-                if (request.CacheOptions.ChecksumEnabled != HgStateEnum.NONE)
+                if (request.CacheOptions.ChecksumEnabled != AdminStateEnum.NONE)
                 {
                     aParams.Add(
                         new KeyValuePair<string, Object>(
