@@ -283,17 +283,16 @@ namespace flashaccel
             UInt64 totalIos = this.ReadOps + this.WriteOps;
             if (totalBlocks > 0)
             {
-                // The multiply and divide are in UInt64, so the quotient is already truncated
-                // before the 0.5 is added; 2 hits out of 3 gives 200 / 3 = 66, not 67.
-                this.BlockHitRate = (UInt64)Math.Floor(0.5 + 100 * this.HitBlocks / totalBlocks);
+                // Rounded to the nearest percent: 2 hits out of 3 gives 67.
+                this.BlockHitRate = (UInt64)Math.Floor(0.5 + 100.0 * this.HitBlocks / totalBlocks);
             }
             if (totalHitsAndMisses > 0)
             {
-                this.OpHitRate = (UInt64)Math.Floor(0.5 + 100 * this.HitOps / totalHitsAndMisses);
+                this.OpHitRate = (UInt64)Math.Floor(0.5 + 100.0 * this.HitOps / totalHitsAndMisses);
             }
             if (totalIos > 0)
             {
-                this.PercentReadOps = (UInt64)Math.Floor(0.5 + 100 * this.ReadOps / totalIos);
+                this.PercentReadOps = (UInt64)Math.Floor(0.5 + 100.0 * this.ReadOps / totalIos);
             }
         }
     } //HgDevicePerfMetrics
