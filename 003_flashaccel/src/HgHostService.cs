@@ -81,7 +81,9 @@ namespace flashaccel
                       }
                   }
               }
-              config.Save(System.Configuration.ConfigurationSaveMode.Modified);
+              // Full, not Modified: Mono drops a section that was read but not changed when it
+              // saves only what was modified, so a later start would find no endpoint.
+              config.Save(System.Configuration.ConfigurationSaveMode.Full);
           }
           catch (Exception ex)
           {
