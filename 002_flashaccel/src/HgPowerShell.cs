@@ -54,7 +54,7 @@ namespace flashaccel
 
         private static PowerShell HgCreatePowerShell()
         {
-            InitialSessionState iss = InitialSessionState.CreateDefault();
+            InitialSessionState iss = InitialSessionState.CreateDefault2();
             iss.ImportPSModule(new string[] { ModulePath });
             return PowerShell.Create(iss);
         }
