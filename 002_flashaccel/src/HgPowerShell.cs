@@ -19,26 +19,17 @@ namespace flashaccel
             Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "FlashAccel.dll");
 
         /// <summary>
-        /// A parameter with a null value is added as a switch. A terminating error of the command
-        /// is thrown as the RuntimeException that carries its ErrorRecord.
+        /// Runs the command line as PowerShell script text: the command, then " -Key" for a null
+        /// value (a switch) or " -Key Value", the value written as it is, so "a,b" binds as a list.
+        /// In script text a terminating error of the command would only end the statement, so the
+        /// catch throws it on as the RuntimeException that carries its ErrorRecord.
         /// </summary>
         public static Collection<PSObject> HgExecutePsCommand(string command, params KeyValuePair<string, Object>[] parameters)
         {
             string commandLine = command + string.Concat(parameters.Select(p => " -" + p.Key + (p.Value == null ? "" : " " + p.Value)));
             using (PowerShell ps = HgCreatePowerShell())
             {
-                ps.AddCommand(command);
-                foreach (KeyValuePair<string, Object> p in parameters)
-                {
-                    if (p.Value == null)
-                    {
-                        ps.AddParameter(p.Key);
-                    }
-                    else
-                    {
-                        ps.AddParameter(p.Key, p.Value);
-                    }
-                }
+                ps.AddScript("try { " + commandLine + " } catch { throw }");
                 return HgInvoke(ps, commandLine);
             }
         }

@@ -48,16 +48,16 @@ namespace flashaccel.Tests
         }
 
         [Fact]
-        public void HgPowerShellRunsTheCmdletWithSwitchesAndArguments()
+        public void HgPowerShellRunsTheCmdletWithSwitchesAndCommaJoinedArguments()
         {
             HgPowerShell.HgExecutePsCommand("Set-FADevice",
-                new KeyValuePair<string, Object>("NaaIds", "6000c500a1b2c3d4e5f6a7b8c9d0e1f2"),
+                new KeyValuePair<string, Object>("NaaIds", string.Join(",", new List<string> { "600508b1001c4d2a8f3e6b7c9d0e1f21", "6000c500a1b2c3d4e5f6a7b8c9d0e1f2" }.ToArray())),
                 new KeyValuePair<string, Object>("CacheMode", HgConstants.CacheModes[(int)CacheModeEnum.CM_PASSTHRU]),
                 new KeyValuePair<string, Object>("Force", null));
             Collection<PSObject> detailed = HgPowerShell.HgExecutePsCommand("get-facache", new KeyValuePair<string, Object>("detailed", null));
 
             Assert.Equal(3, detailed.Count);
-            Assert.Equal("PassThru", fa.Run("Get-FADevice -Disks Disk2").Single().Get("CacheMode"));
+            Assert.Equal(new object[] { "PassThru", "PassThru" }, fa.Run("Get-FADevice -Disks Disk1,Disk2").Select(d => d.Get("CacheMode")));
         }
 
         [Fact]
