@@ -91,6 +91,12 @@ namespace flashaccel.Tests
             }
         }
 
+        private static bool CatchesSigterm(string pid)
+        {
+            string sigCgt = File.ReadAllLines("/proc/" + pid + "/status").Single(l => l.StartsWith("SigCgt:"));
+            return (Convert.ToUInt64(sigCgt.Substring("SigCgt:".Length).Trim(), 16) & (1UL << 14)) != 0;
+        }
+
         /// <summary>
         /// Starts the service and returns a stop action that signals it as the service manager would.
         /// </summary>
@@ -100,6 +106,8 @@ namespace flashaccel.Tests
             Run("mono-service", "-l:" + lockFile + " -d:" + dir + " FAHostService.exe port:" + portArgument);
             WaitFor(() => Listening(listensOn));
             string pid = File.ReadAllText(lockFile).Trim();
+            // mono-service opens the port before it catches SIGTERM; a kill in between would skip OnStop.
+            WaitFor(() => CatchesSigterm(pid));
             return () =>
             {
                 Run("kill", pid);
