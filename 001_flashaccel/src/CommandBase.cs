@@ -28,8 +28,8 @@ namespace flashaccel
         private int timeout = 5; // 5 seconds.
         private bool force = false;
         /// <summary>
-        /// Built lazily on the first query and then reused, so a Credential change after the first
-        /// query has no effect on this instance.
+        /// Built lazily on the first query and then reused until Credential is bound again, as it is
+        /// for each pipeline record that carries one.
         /// </summary>
         ConnectionOptions connection = null;
         
@@ -47,7 +47,7 @@ namespace flashaccel
         public PSCredential Credential
         {
             get { return credential; }
-            set { credential = value; }
+            set { credential = value; connection = null; }
         }
 
         [Parameter(Mandatory = false,
@@ -294,9 +294,8 @@ namespace flashaccel
 
 
         /// <summary>
-        /// Resolves a name like "Disk3" to the serial number of \\.\PHYSICALDRIVE3. Matching is
-        /// exact and case-sensitive, so "disk3" finds the drive but fails the comparison below and
-        /// ends as not found.
+        /// Resolves a name like "Disk3" to the serial number of \\.\PHYSICALDRIVE3. Matching ignores
+        /// case, as the query does, so "disk3" finds it too; a drive with no serial number gives null.
         /// </summary>
         protected string HgGetSerialNumberforDisk(string disk) {
 
@@ -309,9 +308,9 @@ namespace flashaccel
 
                string DiskId = "Disk" + System.Text.RegularExpressions.Regex.Match(diskDrive["DeviceID"].ToString(), @"PHYSICALDRIVE(?<1>\d+)$", RegexOptions.IgnoreCase).Groups[1].ToString();
 
-               if (disk == DiskId) 
+               if (String.Equals(disk, DiskId, StringComparison.OrdinalIgnoreCase)) 
                {
-                   SerialNumber = diskDrive["SerialNumber"].ToString();
+                   SerialNumber = HgUtility.GetPropertyValue<string>(diskDrive, "SerialNumber");
                    foundDisk = true;
                    break;
                }

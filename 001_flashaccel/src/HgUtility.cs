@@ -171,7 +171,7 @@ namespace flashaccel
 		/// <summary>
 		/// Emits two lowercase hex digits per byte, for example bytes 0x0A and 0xFF with length 2
 		/// give "0aff". If length runs past the array, the digits built so far are returned and the
-		/// mismatch is logged.
+		/// mismatch is logged; a null array, a property with no value, gives the empty string.
 		/// </summary>
 		public static String HexStreamToString(Byte[] byteArray, int length)
         {
@@ -185,7 +185,7 @@ namespace flashaccel
             }
             catch
             {
-                if (byteArray.Length != length)
+                if (byteArray != null && byteArray.Length != length)
                 {
                     HgPSCmdletLog.WriteLine("WARNING: The length of an array " + length + " does not match the input" + byteArray.Length);
                 }

@@ -55,8 +55,8 @@ namespace flashaccel
         {
             string szLog ="";
             DateTime dt = System.DateTime.Now;
-            // format: MM/dd/yyyy hh:mm:ss:fff
-            string strFmt = "MM/dd/yyyy hh:mm:ss";
+            // format: MM/dd/yyyy HH:mm:ss:fff
+            string strFmt = "MM/dd/yyyy HH:mm:ss";
             string strTm = dt.ToString(strFmt) + ":" + dt.Millisecond.ToString("000");
             szLog = strTm + " :  " + "ProcessID= " + Process.GetCurrentProcess().Id.ToString() +
                     " ThreadID= " +  Thread.CurrentThread.ManagedThreadId.ToString() + " "  + szLogMessage;

@@ -367,7 +367,9 @@ namespace flashaccel
                     + minreadsize.ToString()
                     + " -MaxReadSize "
                     + maxreadsize.ToString()
-                    + "-MaxWriteSize "
+                    + " -MinWriteSize "
+                    + minwritesize.ToString()
+                    + " -MaxWriteSize "
                     + maxwritesize.ToString()
                     + " -WriteQLimit "
                     + writeqlimit.ToString()

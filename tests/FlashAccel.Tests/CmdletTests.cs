@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Management.Automation;
+using System.Xml.Linq;
 using Xunit;
 
 namespace flashaccel.Tests
@@ -99,6 +100,22 @@ namespace flashaccel.Tests
             fa.Run("Reset-FADevice -Disks Disk1 -Force");
 
             Assert.Equal(new object[] { 0UL, 3000UL }, fa.Run("Get-FADevice -Metrics").Select(d => d.Get("Population")));
+        }
+
+        [Fact]
+        public void ADeviceWhoseNaaIdHasNoValueIsStillResetByItsDisk()
+        {
+            string repository = Environment.GetEnvironmentVariable("FA_WMI_REPOSITORY");
+            XDocument driver = XDocument.Load(repository);
+            driver.Descendants("NaaId").First().RemoveNodes();
+            driver.Save(repository);
+
+            fa.Run("Reset-FADevice -Disks Disk1 -Force");
+
+            Assert.Empty(fa.Errors);
+            PSObject[] devices = fa.Run("Get-FADevice -Metrics").ToArray();
+            Assert.Equal(new object[] { 0UL, 3000UL }, devices.Select(d => d.Get("Population")));
+            Assert.Equal("", devices[0].Get("NaaId"));
         }
 
         [Fact]
