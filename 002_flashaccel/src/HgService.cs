@@ -573,12 +573,12 @@ namespace flashaccel
         private Hashtable HgGetMountPointsForDisks()
         {
 
+            IntPtr sVolumeDiskExtents = IntPtr.Zero;
             try
             {
                 Hashtable disk_mnt = new Hashtable();
                 Boolean bResult = false;
                 IntPtr hDevice = IntPtr.Zero;
-                IntPtr sVolumeDiskExtents = IntPtr.Zero;
                 uint pOutput1 = 0;
 
                 //Took a chance that niether an element or extent will exceed 512 
@@ -662,10 +662,10 @@ namespace flashaccel
                     for (int idx = 0; idx < diskcount; idx++)
                     {
                         //set pointer to next element
-                        IntPtr tmp = new IntPtr(sVolumeDiskExtents.ToInt64() + 8 * (idx + 1));
+                        IntPtr tmp = new IntPtr(sVolumeDiskExtents.ToInt64() + 8 + 24 * idx);
                         // In the extent buffer, the disk count (4 bytes) is padded to 8, so the
-                        // first extent's disk number is read at offset 8. For idx 0 the address is
-                        // base + 8.
+                        // first extent's disk number is read at offset 8. Each extent is 24 bytes
+                        // (disk number padded to 8, starting offset, length), so idx 1 is at base + 32.
                         uint disknx = (uint)Marshal.PtrToStructure(tmp, typeof(uint));
                         //function is not thread-safe, if that matters
                         if (disk_mnt.Contains("disk" + disknx))
@@ -694,6 +694,7 @@ namespace flashaccel
             catch (Exception e)
             {
                 LogUtility.WriteLog("Failed to retrieve mountpoints.  Error: " + e.Message);
+                Marshal.FreeHGlobal(sVolumeDiskExtents);
                 // Any failure gives null, never a partial table. Callers treat null as "no drive
                 // letters known".
                 return null;
