@@ -114,12 +114,11 @@ namespace flashaccel
                                 if (this.operationalstate != null)
                                 {
                                     ManagementBaseObject states = flashaccel.HgUtility.GetPropertyValue<ManagementBaseObject>(device, "States");
-                                    var temp_windowsId = flashaccel.HgUtility.GetPropertyValue<byte?>(states, "OperationalState");
-                                    int? windowsId = temp_windowsId != null ? (int?)temp_windowsId : null;
+                                    byte? stateCode = flashaccel.HgUtility.GetPropertyValue<byte?>(states, "OperationalState");
                                     // The byte OperationalState indexes OperationalStates. If the
                                     // property is missing, currentState is null and matches no
                                     // filter.
-                                    string currentState = windowsId != null ? flashaccel.HgUtility.OperationalStates[(int)flashaccel.HgUtility.GetPropertyValue<byte?>(states, "OperationalState")] : null;
+                                    string currentState = stateCode != null ? flashaccel.HgUtility.OperationalStates[stateCode.Value] : null;
 
                                     if (StringComparer.OrdinalIgnoreCase.Equals(operationalstate, currentState))
                                     {
