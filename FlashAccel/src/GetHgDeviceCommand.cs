@@ -75,7 +75,7 @@ namespace flashaccel
                                                             );
 
                 ManagementObjectCollection hgDrivesWMI = HgGetWmiObjects("WMI", "HG_DEVICE_INFO");
-                ManagementObjectCollection hdmDrivesWMI = HgGetWmiObjects("CIMV2", "Win32_DiskDrive");
+                ManagementObjectCollection diskDrivesWMI = HgGetWmiObjects("CIMV2", "Win32_DiskDrive");
                 HgDevicePerfMetrics sup = null;
                 // The summary is built from the global instance, and the last one found wins. If
                 // there is none, sup stays null and accumulating into it fails.
@@ -92,9 +92,9 @@ namespace flashaccel
                 foreach (ManagementObject device in hgDrivesWMI)
                 {
                     String driveId = null;
-                    String neaId = flashaccel.HgUtility.HexStreamToString(flashaccel.HgUtility.GetPropertyValue<byte[]>(device, "NaaId"), 16);
+                    String naaId = flashaccel.HgUtility.HexStreamToString(flashaccel.HgUtility.GetPropertyValue<byte[]>(device, "NaaId"), 16);
                     
-                    foreach (ManagementObject drive in hdmDrivesWMI)
+                    foreach (ManagementObject drive in diskDrivesWMI)
                     {
                         // Serial numbers are matched first, so driveId is set only for a drive
                         // paired with this device.
@@ -106,7 +106,7 @@ namespace flashaccel
                             // device. The actual filtering is done below by comparing each
                             // device's current state.
                             if ((this.disks == null && this.naaids == null) && (this.operationalstate == null) || (this.disks != null && this.disks.Contains(driveId, StringComparer.OrdinalIgnoreCase)) ||
-                                (this.naaids != null && this.naaids.Contains(neaId, StringComparer.OrdinalIgnoreCase)) || (this.operationalstate != null && HgUtility.OperationalStates.Contains(operationalstate, StringComparer.OrdinalIgnoreCase)))
+                                (this.naaids != null && this.naaids.Contains(naaId, StringComparer.OrdinalIgnoreCase)) || (this.operationalstate != null && HgUtility.OperationalStates.Contains(operationalstate, StringComparer.OrdinalIgnoreCase)))
                             {
                                 foundDisk = true;
                                 // OperationalState takes precedence over Detailed and Metrics:

@@ -64,16 +64,16 @@ namespace flashaccel
                         {
 
                             ManagementObjectCollection hgDrivesWMI = HgGetWmiObjects("WMI", "HG_DEVICE_INFO");
-                            ManagementObjectCollection hdmDrivesWMI = HgGetWmiObjects("CIMV2", "Win32_DiskDrive");
+                            ManagementObjectCollection diskDrivesWMI = HgGetWmiObjects("CIMV2", "Win32_DiskDrive");
                             foreach (ManagementObject device in hgDrivesWMI)
                             {
                                 String driveId = null;
                                 // The NAA identifier comes back as a byte array and is rendered as
                                 // a hex string so that it can be compared, ignoring case, with the
                                 // NaaIds values.
-                                String neaId = flashaccel.HgUtility.HexStreamToString(flashaccel.HgUtility.GetPropertyValue<byte[]>(device, "NaaId"), 16);
+                                String naaId = flashaccel.HgUtility.HexStreamToString(flashaccel.HgUtility.GetPropertyValue<byte[]>(device, "NaaId"), 16);
                                 
-                                foreach (ManagementObject drive in hdmDrivesWMI)
+                                foreach (ManagementObject drive in diskDrivesWMI)
                                 {
                                     // "\\.\PHYSICALDRIVE3" becomes "Disk3". A DeviceID without
                                     // that suffix produces just "Disk", which matches no normal
@@ -84,7 +84,7 @@ namespace flashaccel
                                     // device. An NaaIds match alone would reset once per drive
                                     // with the same serial.
                                     if ((this.disks != null && this.disks.Contains(driveId, StringComparer.OrdinalIgnoreCase)) ||
-                                        (this.naaids != null && this.naaids.Contains(neaId, StringComparer.OrdinalIgnoreCase)))
+                                        (this.naaids != null && this.naaids.Contains(naaId, StringComparer.OrdinalIgnoreCase)))
                                     {
                                         // The serial number is the only link between a cache
                                         // device record and a Windows disk. If several drives

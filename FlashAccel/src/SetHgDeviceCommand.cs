@@ -87,23 +87,23 @@ namespace flashaccel
                     if (this.Force || ShouldContinue(question, message))
                     {
                         ManagementObjectCollection hgDrivesWMI = HgGetWmiObjects("WMI", "HG_DEVICE_INFO");
-                        ManagementObjectCollection hdmDrivesWMI = HgGetWmiObjects("CIMV2", "Win32_DiskDrive");
+                        ManagementObjectCollection diskDrivesWMI = HgGetWmiObjects("CIMV2", "Win32_DiskDrive");
                         Boolean foundDisk = false;
                         // Every cache device is compared with every disk drive, so with D devices
                         // and W drives the matching costs D×W checks, for example 4×10 = 40.
                         foreach (ManagementObject device in hgDrivesWMI)
                         {
                             String driveId = null;
-                            String neaId = flashaccel.HgUtility.HexStreamToString(flashaccel.HgUtility.GetPropertyValue<byte[]>(device, "NaaId"), 16);
+                            String naaId = flashaccel.HgUtility.HexStreamToString(flashaccel.HgUtility.GetPropertyValue<byte[]>(device, "NaaId"), 16);
                             
-                            foreach (ManagementObject drive in hdmDrivesWMI)
+                            foreach (ManagementObject drive in diskDrivesWMI)
                             {
                                 driveId = "Disk" + Regex.Match(drive["DeviceID"].ToString(), @"PHYSICALDRIVE(?<1>\d+)$",RegexOptions.IgnoreCase).Groups[1].ToString();
                                 // With no filters, any drive whose serial matches gets the
                                 // settings. With filters, the serial check below still decides
                                 // which device the matched drive belongs to.
                                 if ((this.disks == null && this.naaids == null ) || ((this.disks != null && this.disks.Contains(driveId, StringComparer.OrdinalIgnoreCase)) ||
-                                     (this.naaids != null && this.naaids.Contains(neaId, StringComparer.OrdinalIgnoreCase))))
+                                     (this.naaids != null && this.naaids.Contains(naaId, StringComparer.OrdinalIgnoreCase))))
                                 {
                                     // If several drives share a serial, the device is matched and
                                     // updated once per such drive.
