@@ -54,9 +54,9 @@ namespace flashaccel
               // If the section is missing this is null, the loop throws, and the catch below logs
               // it.
               services = (config.GetSection("system.serviceModel/services") as System.ServiceModel.Configuration.ServicesSection);
-              foreach (System.ServiceModel.Configuration.ServiceElement son in services.Services)
+              foreach (System.ServiceModel.Configuration.ServiceElement service in services.Services)
               {
-                  foreach (System.ServiceModel.Configuration.BaseAddressElement b in son.Host.BaseAddresses)
+                  foreach (System.ServiceModel.Configuration.BaseAddressElement b in service.Host.BaseAddresses)
                   {
                       System.Text.RegularExpressions.Match m;
                       // Only addresses still containing localhost, in any case, get the host name
